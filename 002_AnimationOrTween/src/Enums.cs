@@ -1,0 +1,18 @@
+/// <summary>
+/// Each value is fixed by number, so reordering would change what already saved data means.
+/// </summary>
+public enum AudioPickSubItemMode {
+	Disabled = 0,
+	Random = 1,
+	RandomNotSameTwice = 2,
+	Sequence = 3,
+	SequenceWithRandomStart = 4,
+	AllSimultaneously = 5,
+	TwoSimultaneously = 6,
+	StartLoopSequenceWithFirst = 7
+}
+
+public enum AudioSubItemType {
+	Clip 	= 0,
+	Item	= 1
+}
