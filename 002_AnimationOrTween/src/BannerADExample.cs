@@ -18,7 +18,7 @@ public class BannerADExample : MonoBehaviour
 
 			// Each press initialises the banner again before toggling it, and it is always placed
 			// in the top-left corner.
-			BannerADPlugin.InitAdam(adam_key, BannerADPlugin.VIEW.TopLeft);
+			BannerADPlugin.InitAdam(adam_key, BannerADPlugin.VIEW.TOP);
             BannerADPlugin.ToggleActiveAdam();
 
         }
@@ -26,7 +26,7 @@ public class BannerADExample : MonoBehaviour
         {
 
 			 
-			BannerADPlugin.InitAdMob(admob_key, BannerADPlugin.VIEW.TopLeft);
+			BannerADPlugin.InitAdMob(admob_key, BannerADPlugin.VIEW.TOP);
 			BannerADPlugin.ToggleActiveAdMob();
         }
     }

@@ -5,7 +5,7 @@ using System.Collections;
 /// Runner controller. Taps add energy (CurHP), and energy picks the run state, the effects and the
 /// scroll speed.
 /// </summary>
-public class MainCharCtrl : tallaDexSingleTone<MainCharCtrl> 
+public class MainCharCtrl : iGoSingleTone<MainCharCtrl> 
 {
 	/// <summary>
 	/// Numeric values feed the speed formula. Names must match animation clip names, since clips
@@ -56,13 +56,13 @@ public class MainCharCtrl : tallaDexSingleTone<MainCharCtrl>
 		old_actionstate = ACT_STATE.None;
 		cur_actionstate = ACT_STATE.run01;
 		CurHP = 0;
-		if(tallaDexSingleTone<AudioToolkitEx>.Instance != null)
+		if(iGoSingleTone<AudioToolkitEx>.Instance != null)
 		{
-			tallaDexSingleTone<AudioToolkitEx>.Instance.StopAll();
-			tallaDexSingleTone<AudioToolkitEx>.Instance.Play("BGM001");
+			iGoSingleTone<AudioToolkitEx>.Instance.StopAll();
+			iGoSingleTone<AudioToolkitEx>.Instance.Play("BGM001");
 		}
 		fGameTimer = 150f; // 2분30초
-		tallaDexSingleTone<GUIEventHUD>.Instance.SetGameTimer(fGameTimer);
+		iGoSingleTone<GUIEventHUD>.Instance.SetGameTimer(fGameTimer);
 		SetFXSmoke(-1);
 		SetFXWater(-1);
 		
@@ -70,21 +70,21 @@ public class MainCharCtrl : tallaDexSingleTone<MainCharCtrl>
 		{
 			user = SaveUserTable.GetUser();
 			user.ToCurDistance = 0;
-			tallaDexSingleTone<SpwanCtrl>.Instance.Reset();
+			iGoSingleTone<SpwanCtrl>.Instance.Reset();
 			// A fresh start adds 30 rivals to the previous total, while a resume sets the total
 			// back to 30.
 			SpwanCtrl.MaxSpwanCount += 30;
-			tallaDexSingleTone<GUIEventHUD>.Instance.SetRank(curRnak);
+			iGoSingleTone<GUIEventHUD>.Instance.SetRank(curRnak);
 		}
 		else
 		{
-			tallaDexSingleTone<SpwanCtrl>.Instance.Reset();
+			iGoSingleTone<SpwanCtrl>.Instance.Reset();
 			SpwanCtrl.MaxSpwanCount = 30;
 		}
 		// Rank starts at the rival count, and the win prompt opens when it reaches 1.
 		curRnak = SpwanCtrl.MaxSpwanCount;
-		tallaDexSingleTone<GUIEventHUD>.Instance.SetDistance((int)user.ToCurDistance);
-		tallaDexSingleTone<GUIEventHUD>.Instance.SetProgress(CurHP);
+		iGoSingleTone<GUIEventHUD>.Instance.SetDistance((int)user.ToCurDistance);
+		iGoSingleTone<GUIEventHUD>.Instance.SetProgress(CurHP);
 	}
 	public GameObject[] fxSmokes;
 	/// <summary>
@@ -120,7 +120,7 @@ public class MainCharCtrl : tallaDexSingleTone<MainCharCtrl>
 
 	void Start () 
 	{
-		BannerADPlugin.InitAdMob(admob_key, BannerADPlugin.VIEW.SCREEN_BOTTOM_RIGHT);
+		BannerADPlugin.InitAdMob(admob_key, BannerADPlugin.VIEW.BOTTOM);
 		_animation = gameObject.GetComponentInChildren<tk2dSpriteAnimator>();
 		if(_animation == null)
 		{
@@ -181,7 +181,7 @@ public class MainCharCtrl : tallaDexSingleTone<MainCharCtrl>
 			if(cur_actionstate == ACT_STATE.dash)
 				speed *= 2;
 
-			tallaDexSingleTone<StageCtrl>.Instance.SetScrollSpeed(speed);
+			iGoSingleTone<StageCtrl>.Instance.SetScrollSpeed(speed);
 		}
 	}
 
@@ -191,7 +191,7 @@ public class MainCharCtrl : tallaDexSingleTone<MainCharCtrl>
 		{
 			Application.Quit();
 		}
-		tallaDexSingleTone<GUIEventHUD>.Instance.SetProgress(CurHP);
+		iGoSingleTone<GUIEventHUD>.Instance.SetProgress(CurHP);
 
 		DebugInput();
 		if( Input.GetKeyDown(KeyCode.Escape) == true )
@@ -230,7 +230,7 @@ public class MainCharCtrl : tallaDexSingleTone<MainCharCtrl>
 			StartCoroutine(Winner());
 		}
 		// 게임 시간 표시
-		tallaDexSingleTone<GUIEventHUD>.Instance.SetGameTimer(fGameTimer);
+		iGoSingleTone<GUIEventHUD>.Instance.SetGameTimer(fGameTimer);
 	}
 
 	private void EventEndGame()
@@ -266,14 +266,14 @@ public class MainCharCtrl : tallaDexSingleTone<MainCharCtrl>
 
 	private void DoDistance()
 	{
-		tallaDexSingleTone<GUIEventHUD>.Instance.SetRank(curRnak);
+		iGoSingleTone<GUIEventHUD>.Instance.SetRank(curRnak);
 		float ToScrollSpeed = 0;
 		if(cur_actionstate == ACT_STATE.None)
 			return;
 		// Scroll speed times 10 gives distance per second; speed 1.4 adds 14 per second.
-		ToScrollSpeed = tallaDexSingleTone<StageCtrl>.Instance.GetScrollSpeed() * 10;
+		ToScrollSpeed = iGoSingleTone<StageCtrl>.Instance.GetScrollSpeed() * 10;
 		user.ToCurDistance += ToScrollSpeed * Time.deltaTime;
-		tallaDexSingleTone<GUIEventHUD>.Instance.SetDistance((int)user.ToCurDistance);
+		iGoSingleTone<GUIEventHUD>.Instance.SetDistance((int)user.ToCurDistance);
 	}
 
 	public IEnumerator DoDashMode()
@@ -297,8 +297,8 @@ public class MainCharCtrl : tallaDexSingleTone<MainCharCtrl>
 
 		if( Input.GetMouseButtonDown(0) )
 		{
-			if(tallaDexSingleTone<AudioToolkitEx>.Instance != null)
-				tallaDexSingleTone<AudioToolkitEx>.Instance.Play("click");
+			if(iGoSingleTone<AudioToolkitEx>.Instance != null)
+				iGoSingleTone<AudioToolkitEx>.Instance.Play("click");
 			// Each tap adds 3. Without taps, energy drains at CharacterAirFriction per second, so
 			// at 14 it falls from full to empty in about 7 s.
 			CurHP += 3;

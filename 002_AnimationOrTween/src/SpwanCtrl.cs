@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Spawns rival NPCs under this object, at an interval set by the runner's state.
 /// </summary>
-public class SpwanCtrl : tallaDexSingleTone<SpwanCtrl> 
+public class SpwanCtrl : iGoSingleTone<SpwanCtrl> 
 {
 	public GameObject npc;
 	public static int MaxSpwanCount = 0;
@@ -36,9 +36,9 @@ public class SpwanCtrl : tallaDexSingleTone<SpwanCtrl>
 			othObject.transform.parent = transform;
 		}
 
-		if(old_actionstate != tallaDexSingleTone<MainCharCtrl>.Instance.cur_actionstate)
+		if(old_actionstate != iGoSingleTone<MainCharCtrl>.Instance.cur_actionstate)
 		{
-			old_actionstate = tallaDexSingleTone<MainCharCtrl>.Instance.cur_actionstate;
+			old_actionstate = iGoSingleTone<MainCharCtrl>.Instance.cur_actionstate;
 			// A state change restarts the timer: 30, 20, 10 and 5 seconds for run01 to run04, and
 			// 0.2 s while dashing.
 			if(old_actionstate == MainCharCtrl.ACT_STATE.run01)

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class StageCtrl : tallaDexSingleTone<StageCtrl> 
+public class StageCtrl : iGoSingleTone<StageCtrl> 
 {
 	public UVScrolling scritpScroll;
 

@@ -65,13 +65,14 @@ public class iDownloadMaster : MonoBehaviour
 	
 		assetsVersionTable = gameObject.AddComponent(typeof(AssetsVersionTable)) as AssetsVersionTable;
 
-		if(WWWPATH.Instance.wwwMODE == WWWConnector.WWW_MODE.LOACL)
+		if(WWWPATH.Instance.wwwMODE == WWWPATH.WWW_MODE.FTP_OFF)
 			assetsVersionTable.path_type = XML_Hader.PATH_TYPE.STREAMING;
 		
 		if(null==assetsVersionTable)
 			Debug.LogError("Faild Pointer assetsVersionTable");
 		
 		StartCoroutine( iPreDownloading.PreDownloadXML(this.gameObject, new iPreDownloading.fpResultDownloadTable(ResultDownloadTable), false));
+		StartCoroutine( BackgroundDownload() );
 	}
 	
 	void OnApplicationQuit()
@@ -379,6 +380,20 @@ public class iDownloadMaster : MonoBehaviour
 	
 	public static iPreDownloading.PreDownloadState preDownloadState = iPreDownloading.PreDownloadState.BEGIN;
 	
+	void OnGUI()
+	{
+		iUtil.Instance.SetChangeScreen();
+		if(IsFaildDownloadFile)
+		{
+			OnGUIQuitApplication();
+		}
+		else if(fAccumProgress_Front >= 0)
+		{
+			OnGUIDownloadFileInfo();
+			OnGUIProgress(fAccumProgress_Front);
+		}
+	}
+
 	void OnGUIDownloadFileInfo()
 	{
 		GUI.color = Color.white;
