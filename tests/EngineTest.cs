@@ -14,7 +14,7 @@ public abstract class EngineTest : IDisposable
     protected EngineTest()
     {
         Host.Reset();
-        Host.PrintLogs = false;
+        Host.PrintLogs = Environment.GetEnvironmentVariable("PRINT_LOGS") != null;
         Directory.CreateDirectory(Dir);
         Application.persistentDataPath = Path.Combine(Dir, "save");
         Application.dataPath = Path.Combine(Dir, "Assets");
@@ -45,12 +45,24 @@ public abstract class EngineTest : IDisposable
     protected const string VersionTablePath = "StreamingAssets/assetbundles_android/idownloadmaster.xml";
 
     /// <summary>The game as the example starts it: level 0, then its first frame.</summary>
-    protected void Boot(bool withVersionTable = true)
+    protected void Boot(bool withVersionTable = true, string versionTable = null, Action before = null)
     {
-        if (withVersionTable) WriteAsset(VersionTablePath, File.ReadAllText(Path.Combine(RepoRoot(), "Assets", VersionTablePath)));
+        if (withVersionTable) WriteAsset(VersionTablePath, versionTable ?? File.ReadAllText(Path.Combine(RepoRoot(), "Assets", VersionTablePath)));
         Scenes.Register();
         Application.LoadLevel(0);
+        if (before != null) before();
         Host.Step();
+    }
+
+    /// <summary>Steps frames until the condition holds; false when it never did.</summary>
+    protected static bool StepUntil(Func<bool> condition, int maxFrames = 3000)
+    {
+        for (int i = 0; i < maxFrames; i++)
+        {
+            if (condition()) return true;
+            Host.Step();
+        }
+        return condition();
     }
 
     protected static string RepoRoot()

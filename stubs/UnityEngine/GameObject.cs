@@ -54,6 +54,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             Component c = (Component)Activator.CreateInstance(type, true);
+            Host.InitSerialized(c);
             c.go = this;
             components.Add(c);
             MonoBehaviour mb = c as MonoBehaviour;

@@ -19,6 +19,7 @@ namespace UnityEngine
         static readonly HashSet<KeyValuePair<Collider, Collider>> contacts = new HashSet<KeyValuePair<Collider, Collider>>();
         static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> methods = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
         static int pendingLevel = -1;
+        static long yields;
         static bool inFrame;
         internal static int deferAwake;
         internal static bool quitRequested;
@@ -117,7 +118,8 @@ namespace UnityEngine
                 if (r != null) StartCoroutine(mb, r);
             }
             foreach (MonoBehaviour mb in Behaviours()) if (Runs(mb) && mb.started) Call(mb, "Update", null, false);
-            foreach (Coroutine co in coroutines.ToList())
+            // in the order they yielded
+            foreach (Coroutine co in coroutines.OrderBy(c => c.seq).ToList())
             {
                 if (co.done || co.endOfFrame) continue;
                 if (!Alive(co.owner)) { co.done = true; continue; }
@@ -134,7 +136,7 @@ namespace UnityEngine
                 Call(mb, "OnGUI", null, false);
             }
             GuiClick = null;
-            foreach (Coroutine co in coroutines.ToList())
+            foreach (Coroutine co in coroutines.OrderBy(c => c.seq).ToList())
             {
                 if (co.done || !co.endOfFrame) continue;
                 if (!Alive(co.owner)) { co.done = true; continue; }
@@ -282,6 +284,7 @@ namespace UnityEngine
                 return;
             }
             object y = co.routine.Current;
+            co.seq = ++yields;
             co.frame = Time.frameCount + 1;
             co.time = 0;
             co.waitFor = null;
@@ -324,6 +327,20 @@ namespace UnityEngine
                 return;
             }
             obj.destroyed = true;
+        }
+
+        /// <summary>As Unity's serializer does: public strings, lists and arrays of a script start empty, not null.</summary>
+        internal static void InitSerialized(Component c)
+        {
+            for (Type t = c.GetType(); t != null && t.Assembly != typeof(Host).Assembly; t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || f.GetValue(c) != null) continue;
+                    Type ft = f.FieldType;
+                    if (ft == typeof(string)) f.SetValue(c, string.Empty);
+                    else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(ft));
+                }
         }
 
         internal static GameObject Clone(GameObject original, Vector3 position, Quaternion rotation)

@@ -98,6 +98,7 @@ namespace UnityEngine
         internal MonoBehaviour owner;
         internal IEnumerator routine;
         internal int frame;
+        internal long seq;
         internal double time;
         internal bool endOfFrame, done;
         internal Coroutine waitFor;
