@@ -22,7 +22,7 @@ public class BannerADExample : MonoBehaviour
             BannerADPlugin.ToggleActiveAdam();
 
         }
-        if (GUILayout.Button("Toggle Adam:", GUILayout.Height(120), GUILayout.Width(150)))
+        if (GUILayout.Button("Toggle AdMob:", GUILayout.Height(120), GUILayout.Width(150)))
         {
 
 			 

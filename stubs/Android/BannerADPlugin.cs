@@ -15,9 +15,6 @@ namespace com.bribemex.BannerADPlugin
             return s_instance;
         }
 
-        /// <summary>The one Java object, as instance() hands it out (null before the first call).</summary>
-        public static BannerADPlugin Current { get { return s_instance; } }
-
         public void InitAdMob(string key, int view) { AdMobKey = key; AdMobView = view; }
         public void InitAdam(string key, int view) { AdamKey = key; AdamView = view; }
         public void OnAdMob() { adMob = true; }
@@ -26,6 +23,6 @@ namespace com.bribemex.BannerADPlugin
         public void OnAdam() { adam = true; }
         public void OffAdam() { adam = false; }
         public bool GetActiveAdam() { return adam; }
-        public void RemoveAll() { adMob = false; adam = false; s_instance = null; }
+        public void RemoveAll() { adMob = false; adam = false; }
     }
 }
