@@ -29,10 +29,7 @@ namespace UnityEngine
 
     public class Texture : Object { }
 
-    public class Texture2D : Texture
-    {
-        public Texture2D(int width, int height) { }
-    }
+    public class Texture2D : Texture { }
 
     public class TextAsset : Object
     {
@@ -72,7 +69,7 @@ namespace UnityEngine
         public int subMeshIndex;
     }
 
-    public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+    public enum WrapMode { Default = 0, Once = 1, Loop = 2 }
     public enum AnimationCullingType { AlwaysAnimate = 0, BasedOnRenderers = 1 }
 
     public class AnimationState
@@ -127,7 +124,7 @@ namespace UnityEngine
     /// <summary>A box of `size` around its transform's position.</summary>
     public class Collider : Component
     {
-        public Vector3 size = Vector3.one;
+        public Vector3 size = new Vector3(1, 1, 1);
 
         internal bool Overlaps(Collider o)
         {

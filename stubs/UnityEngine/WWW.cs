@@ -18,7 +18,6 @@ namespace UnityEngine
         public WWW(string url)
         {
             readyFrame = Time.frameCount + 1;
-            this.url = url;
             try
             {
                 if (url.StartsWith("http://") || url.StartsWith("https://"))
@@ -41,12 +40,10 @@ namespace UnityEngine
             }
         }
 
-        public string url { get; private set; }
         public string error { get; private set; }
         public bool isDone { get { return Time.frameCount >= readyFrame; } }
         public float progress { get { return isDone ? 1f : 0f; } }
-        public byte[] bytes { get { return data ?? new byte[0]; } }
-        public string text { get { return Encoding.UTF8.GetString(bytes); } }
+        public string text { get { return Encoding.UTF8.GetString(data ?? new byte[0]); } }
 
         public AssetBundle assetBundle
         {
@@ -72,7 +69,6 @@ namespace UnityEngine
         WWW(WWW cached)
         {
             readyFrame = Time.frameCount + 1;
-            url = cached.url;
             error = cached.error;
             data = cached.data;
         }
