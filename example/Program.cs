@@ -21,7 +21,7 @@ public static class Program
             if (!Run(line)) break;
             if (!Host.Stopped) Console.WriteLine(ScreenLine());
         }
-        if (!Host.Stopped) { Host.Quit(); Host.Step(); }
+        if (!Host.Stopped) { Application.Quit(); Host.Step(); }
         Console.WriteLine("quit");
     }
 

@@ -82,10 +82,8 @@ namespace UnityEngine
             deferAwake++;
             try { build(); }
             finally { deferAwake--; }
-            if (deferAwake == 0) foreach (GameObject g in objects.ToList()) if (g.transform.parent == null) Wake(g);
+            foreach (GameObject g in objects.ToList()) if (g.transform.parent == null) Wake(g);
         }
-
-        public static void Quit() { Application.Quit(); }
 
         /// <summary>Empties the world and every engine setting, for the next test.</summary>
         public static void Reset()
@@ -109,8 +107,7 @@ namespace UnityEngine
             if (Stopped) return;
             inFrame = true;
             Time.Advance(TimeStep);
-            List<MonoBehaviour> live = Behaviours();
-            foreach (MonoBehaviour mb in live)
+            foreach (MonoBehaviour mb in Behaviours())
             {
                 if (!Runs(mb) || mb.started || !mb.awakened) continue;
                 mb.started = true;
@@ -123,7 +120,6 @@ namespace UnityEngine
             {
                 if (co.done || co.endOfFrame) continue;
                 if (!Alive(co.owner)) { co.done = true; continue; }
-                if (co.waitFor != null && !co.waitFor.done) continue;
                 if (Time.frameCount >= co.frame && Time.timeD + 1e-6 >= co.time) Advance(co);
             }
             foreach (MonoBehaviour mb in Behaviours()) if (Runs(mb) && mb.started) Call(mb, "LateUpdate", null, false);
@@ -151,7 +147,7 @@ namespace UnityEngine
                 DestroyNow(d.Key);
             }
             if (pendingLevel >= 0) { int level = pendingLevel; pendingLevel = -1; LoadLevelNow(level); }
-            foreach (string scene in additive.ToList()) { additive.Remove(scene); BuildScene(scene); }
+            foreach (string scene in additive.ToList()) { additive.Remove(scene); Build(scenes[SceneIndex(scene)].Value); }
             SetInput(false);
             inFrame = false;
             if (quitRequested)
@@ -287,10 +283,8 @@ namespace UnityEngine
             co.seq = ++yields;
             co.frame = Time.frameCount + 1;
             co.time = 0;
-            co.waitFor = null;
             if (y is WaitForSeconds) co.time = Time.timeD + ((WaitForSeconds)y).seconds;
             else if (y is WaitForEndOfFrame) co.endOfFrame = true;
-            else if (y is Coroutine) co.waitFor = (Coroutine)y;
         }
 
         // ---- destroy and clone
@@ -397,7 +391,6 @@ namespace UnityEngine
 
         // ---- scenes
         internal static int SceneIndex(string name) { return scenes.FindIndex(s => s.Key == name); }
-        internal static int SceneCount { get { return scenes.Count; } }
 
         internal static void LoadLevel(int index)
         {
@@ -418,8 +411,6 @@ namespace UnityEngine
             if (SceneIndex(name) < 0) { Debug.LogError("Level '" + name + "' (-1) couldn't be loaded because it has not been added to the build settings."); return; }
             additive.Add(name);
         }
-
-        static void BuildScene(string name) { Build(scenes[SceneIndex(name)].Value); }
 
         internal static void Print(string line)
         {

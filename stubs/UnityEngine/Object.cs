@@ -35,18 +35,15 @@ namespace UnityEngine
             Host.ScheduleDestroy(obj, t);
         }
 
+        // the scripts only copy GameObjects
         public static Object Instantiate(Object original)
         {
-            GameObject go = original as GameObject;
-            if (go != null) return Host.Clone(go, go.transform.position, go.transform.rotation);
-            if (IsNull(original)) return null;
-            return original.ShallowCopy();
+            GameObject go = (GameObject)original;
+            return Host.Clone(go, go.transform.position, go.transform.rotation);
         }
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
-            GameObject go = original as GameObject;
-            if (go != null) return Host.Clone(go, position, rotation);
-            return Instantiate(original);
+            return Host.Clone((GameObject)original, position, rotation);
         }
 
         public static Object FindObjectOfType(Type type)
@@ -99,7 +96,6 @@ namespace UnityEngine
         internal long seq;
         internal double time;
         internal bool endOfFrame, done;
-        internal Coroutine waitFor;
     }
 
     public sealed class WaitForSeconds : YieldInstruction
