@@ -202,6 +202,20 @@ public class LinkTests : BundleTest
         Assert.Null(hand.transform.FindChild("hat(Clone)"));
         Assert.Null(Master.GetDownloadTable("items/hat"));
     }
+
+    [Fact]
+    public void CuttingAPrefabLinkRemovesItsClone()
+    {
+        Boot();
+        GameObject holder = new GameObject("holder");
+        iAssetsLink link = holder.AddComponent<iAssetsLink>();
+        link.TargetObjectLink = Host.Prefab("sword");
+        link.AddLink();
+
+        link.CutLink();
+        Host.Step();
+        Assert.Null(holder.transform.FindChild("sword(Clone)"));
+    }
 }
 
 public class CharacterTests : BundleTest
@@ -278,6 +292,28 @@ public class CharacterTests : BundleTest
         Assert.True(StepUntil(() => Host.Logs.Count(l => l.Contains("Generating character took")) == 2, 600));
         Assert.Equal(new[] { green }, root.GetComponent<SkinnedMeshRenderer>().materials);
         Assert.True(StepUntil(() => Master.GetDownloadTable("chars/materials/body@red") == null, 60));
+    }
+
+    [Fact]
+    public void AGenerateThatStopsOnAnEmptyModelNameLetsTheNextOneBuild()
+    {
+        Model("body", 1, "Bip001");
+        MaterialAsset("body@red");
+        WriteBundle("chars/body", false, "body");
+        WriteBundle("chars/materials/body@red", false, "body@red");
+        BootWithBundles("chars/body", "chars/materials/body@red");
+        CustomCharacterRoot root = null;
+        Host.Build(() =>
+        {
+            root = new GameObject("hero").AddComponent<CustomCharacterRoot>();
+            root.ModelsRootPath = "chars";
+            root.MaterialsRootPath = "chars/materials";
+        });
+        root.Generate(new[] { "body@red", "" });
+        Assert.True(StepUntil(() => Logged("Models Name is NULL"), 600));
+
+        root.Generate(new[] { "body@red" });
+        Assert.True(StepUntil(() => Logged("Generating character took"), 600));
     }
 
     [Fact]

@@ -253,4 +253,19 @@ public class MultiTableTests : TableTest
         Load(multi);
         Assert.Equal(2, Host.Logs.Count(l => l.Contains("[CleanCache]")));
     }
+
+    [Fact]
+    public void AnEmptyFileEndsTheLoadSoThePreloadReportsAFailure()
+    {
+        WriteAsset("StreamingAssets/table/imessagetable.xml", "");
+        Boot(before: () =>
+        {
+            GameObject go = new GameObject("iMessageTable");
+            go.transform.parent = iDownloadMaster.Instance.transform;
+            go.AddComponent<XMLMultiTable<string, iMessageData>>().path_type = XML_Hader.PATH_TYPE.STREAMING;
+        });
+
+        Assert.True(StepUntil(() => iDownloadMaster.preDownloadState == iPreDownloading.PreDownloadState.FAILED, 60));
+        Assert.Equal(XML_Hader.DWONLOAD_STATE.ERROR, Find("iMessageTable").GetComponent<XMLMultiTable<string, iMessageData>>().DownloadState);
+    }
 }

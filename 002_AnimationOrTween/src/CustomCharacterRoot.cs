@@ -243,6 +243,7 @@ public class CustomCharacterRoot : MonoBehaviour
             {
                 Debug.LogError("Models Name is NULL");
                 Debug.LogWarning("Please Check Save XML Version");
+                bIsGenerate = false;
                 yield break;
             }
         }
@@ -260,6 +261,7 @@ public class CustomCharacterRoot : MonoBehaviour
             if (split.Length < 1)
             {
                 Debug.LogError("Failed Object Naming %");
+                bIsGenerate = false;
                 yield break;
             }
 
@@ -327,6 +329,7 @@ public class CustomCharacterRoot : MonoBehaviour
         if (r == null)
         {
             Debug.LogError("Not Find Component:SkinnedMeshRedderer");
+            bIsGenerate = false;
             yield break;
         }
 

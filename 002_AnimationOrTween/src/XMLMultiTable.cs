@@ -525,6 +525,7 @@ public class XMLMultiTable<TKey,TValue> : XML_Hader  where TValue : new()
         
         if(loadString == null || string.IsNullOrEmpty (loadString)){
             Debug.LogError("[ERROR]Faild Pointer:"+path);
+            DownloadState = DWONLOAD_STATE.ERROR;
             yield break;
         }
         

@@ -63,15 +63,15 @@ public class iAssetsLink : MonoBehaviour {
     }
 
     public void CutLink() {
+        if (CloneObjectLink != null) {
+
+            Destroy(CloneObjectLink);
+        }
         if (iDownloadMaster.Instance == null) {
             return;
         }
         if (string.IsNullOrEmpty(OldFileName)) {
             return;
-        }
-        if (CloneObjectLink != null) {
-
-            Destroy(CloneObjectLink);
         }
         iDownloadMaster.Instance.Cut(OldFileName);
     }
