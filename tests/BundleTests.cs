@@ -80,7 +80,8 @@ public class DownloadTests : BundleTest
         WriteBundle("chars/hero", false, "hero");
         string ftpFile = WriteBundle("maps/sea", true, "sea");
         WriteBundle("pack", false, "villain", "hero");
-        BootWithBundles("chars/hero", "maps/sea:ftp", "pack");
+        WriteBundle("Chars/Old", false, "hero");
+        BootWithBundles("chars/hero", "maps/sea:ftp", "pack", "Chars/Old");
 
         Assert.Same(hero, LoadNow("chars/hero"));
         Assert.Contains("[STREAM]", Master.GetDownloadTable("chars/hero").name);
@@ -88,6 +89,7 @@ public class DownloadTests : BundleTest
         Assert.Contains("[FTP][CACHE]", Master.GetDownloadTable("maps/sea").name);
         Assert.Same(villain, LoadNow("pack/villain"));
         Assert.True(Master.GetDownloadTable("pack/villain").UsingPacking);
+        Assert.Same(hero, LoadNow("Chars/Old"));
 
         // cut, the ftp file gone: the cache still serves it
         Master.Cut("maps/sea");
@@ -112,6 +114,10 @@ public class DownloadTests : BundleTest
         Assert.Equal(2, calls);
         Assert.Equal(10, Host.Logs.Count(l => l.Contains("[Retry OnBeginStream]:chars/ghost")));
         Assert.True(StepUntil(() => Master.GetDownloadTable("chars/ghost") == null, 10));
+
+        // a Load of a file that fails ends
+        Master.StartCoroutine(Master.Load(null, "chars/ghost", null));
+        Assert.True(StepUntil(() => Logged("Failed GetStreamDataLoad:chars/ghost"), 400));
     }
 
     [Fact]

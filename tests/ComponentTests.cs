@@ -136,10 +136,12 @@ public class NetworkCommonTests : EngineTest
     [Fact]
     public void TheAccountIsKeptInPrefsAndTheStartResetsTheServerState()
     {
+        Host.Build(() => new GameObject("GoFrameWork").AddComponent<WWWPATH>());
         iNetworkCommon net = new GameObject("net").AddComponent<iNetworkCommon>();
         net.accountInfo.accountID = "runner";
         net.accountInfo.accoutPassword = "secret";
         net.SaveAccountInfo();
+        Assert.DoesNotContain("secret", PlayerPrefs.GetString("accoutPassword"));
         iNetworkCommon other = new GameObject("other").AddComponent<iNetworkCommon>();
         other.LoadAccountInfo();
         Assert.Equal("runner", other.accountInfo.accountID);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -78,6 +79,29 @@ public class StreamingTableTests : TableTest
         List<iMessageData> data = new List<iMessageData>();
         table.FindAllData(ref data);
         Assert.Equal(3, data.Count);
+    }
+
+    public class Speed { public string id; public float value; }
+
+    [Fact]
+    public void FloatsWithADotAreReadUnderACommaLocale()
+    {
+        Framework();
+        WriteAsset("StreamingAssets/table/speeds.xml", Rows("<instance id=\"a\" value=\"2.5\" />"));
+        CultureInfo culture = CultureInfo.CurrentCulture, comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        comma.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo.CurrentCulture = comma;
+        try
+        {
+            XMLTable<string, Speed> single = Table<XMLTable<string, Speed>>("speeds", XML_Hader.PATH_TYPE.STREAMING);
+            XMLMultiTable<string, Speed> multi = Table<XMLMultiTable<string, Speed>>("speeds", XML_Hader.PATH_TYPE.STREAMING);
+            Assert.Equal(XML_Hader.DWONLOAD_STATE.COMPLETE, Load(single));
+            Assert.Equal(2.5f, single.FindData("a").value);
+            Assert.Equal(XML_Hader.DWONLOAD_STATE.COMPLETE, Load(multi));
+            Assert.Equal(2.5f, multi["a"].Single().value);
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]
@@ -186,10 +210,16 @@ public class SaveTableTests : TableTest
         table.CutData("bob", true);
         Assert.DoesNotContain("bob", File.ReadAllText(SaveFile));
         Assert.Null(table.FindData("bob"));
+        // a row never saved to the file, and a row with a null field
+        table.AddData("eve", new SaveUserData { nickname = "eve" });
+        table.CutData("eve", true);
+        Assert.Null(table.FindData("eve"));
+        table.AddData("zed", new SaveUserData { nickname = "zed", Top_Rank = null, Cur_Rank = "5" }, true);
 
         // reloading keeps the file; another save version starts it afresh
         Assert.Equal(XML_Hader.DWONLOAD_STATE.COMPLETE, Load(table));
         Assert.Equal(12.5f, SaveUserTable.GetUser().ToCurDistance);
+        Assert.Equal("5", table.FindData("zed").Cur_Rank);
         path.VersionSaveXML = "2";
         Assert.Equal(XML_Hader.DWONLOAD_STATE.COMPLETE, Load(table));
         Assert.Contains("<version xml=\"2\" />", File.ReadAllText(SaveFile));
@@ -204,6 +234,7 @@ public class SaveTableTests : TableTest
         table.UsingSecurity = true;
         Assert.Equal(XML_Hader.DWONLOAD_STATE.COMPLETE, Load(table));
         string secret = File.ReadAllText(SaveFile + "_xxx");
+        Assert.DoesNotContain("nickname", File.ReadAllText(SaveFile));
         Assert.DoesNotContain("nickname", secret);
         Assert.Contains("nickname=\"my\"", WWWPATH.Decrypt(secret, path.XMLSecurityKey));
         Assert.Equal("my", SaveUserTable.GetUser().nickname);

@@ -61,9 +61,9 @@ public class GUIEventHUD : GUIEventManagerSingleTone<GUIEventHUD> {
 	/// <summary>
 	/// The dash starts on press, and the button hides itself for 10 seconds as a cooldown.
 	/// </summary>
-	public void OnPress(GameObject gui){
+	public override void OnPress(GameObject gui){
 		if(gui.name.Equals("Image Button(Dash)")){
-			StartCoroutine(iGoSingleTone<MainCharCtrl>.Instance.DoDashMode());
+			iGoSingleTone<MainCharCtrl>.Instance.StartCoroutine(iGoSingleTone<MainCharCtrl>.Instance.DoDashMode());
 			StartCoroutine(OffDash(gui));
 		}
 	}
@@ -79,7 +79,7 @@ public class GUIEventHUD : GUIEventManagerSingleTone<GUIEventHUD> {
 		go.SetActive(true);
 	}
 	
-	public void OnClick(GameObject gui){
+	public override void OnClick(GameObject gui){
 		Debug.LogError(gui.name);
 		// Revival resets with true and Win resets with false, and any other button is ignored.
 		if(gui.name.Equals("Image Button(Revival)")){

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 public class UIEventReward : GUIEventManager {
-	public void OnClick(GameObject gui){
+	public override void OnClick(GameObject gui){
 		Debug.LogError(gui.name);
 		// Buttons are matched by their exact GameObject name, so renaming one in the scene stops
 		// it working.

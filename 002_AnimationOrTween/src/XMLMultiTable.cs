@@ -5,6 +5,7 @@ using System.Xml;
 using System.Reflection;
 using System.Collections.Generic;
 using System.Text;
+using System.Globalization;
 using UnityEngine;
 
 #region Common
@@ -109,13 +110,13 @@ public class XMLMultiTable<TKey,TValue> : XML_Hader  where TValue : new()
         
         object vKey  = null;
         
-        // The count mismatch is only logged; if there are fewer attributes than fields, the
-        // indexer below returns null for the extra fields and reading it fails.
+        // The count mismatch is only logged; fields past the last attribute keep their default
+        // values.
         if( infos.Length != XmlAttr.Count ) {
             Debug.LogError("[ERROR] Out of Bound _AutoLoadTable, Changed Class Field:"+infos.Length+"!="+XmlAttr.Count);
         }
         
-        for (int i = 0; i < infos.Length; i++) {
+        for (int i = 0; i < infos.Length && i < XmlAttr.Count; i++) {
             Type fieldType = infos[i].FieldType;
             if(fieldType ==typeof(string)){
                 infos[i].SetValue(data, XmlAttr[i].InnerText);
@@ -123,7 +124,7 @@ public class XMLMultiTable<TKey,TValue> : XML_Hader  where TValue : new()
             } else if(fieldType==typeof(int)){
                 infos[i].SetValue(data, int.Parse( XmlAttr[i].InnerText ));      
             } else if(fieldType==typeof(float)){
-                infos[i].SetValue(data, float.Parse( XmlAttr[i].InnerText ));      
+                infos[i].SetValue(data, float.Parse( XmlAttr[i].InnerText, CultureInfo.InvariantCulture ));      
             } else if(fieldType==typeof(bool)){
                 infos[i].SetValue(data, bool.Parse( XmlAttr[i].InnerText ));      
             }else{
@@ -168,13 +169,16 @@ public class XMLMultiTable<TKey,TValue> : XML_Hader  where TValue : new()
             string attrName = fields[i].Name;
             
             if( i == 0 ) {                                                                      //< 로드한 데이터가 있으면
-                string xPath = "_ROOT/instance[@" + attrName + "='" + fields[i].GetValue(data) + "']";
+                // A value holding a single quote goes in double quotes.
+                string value = Convert.ToString(fields[i].GetValue(data), CultureInfo.InvariantCulture);
+                string quote = value.Contains("'") ? "\"" : "'";
+                string xPath = "_ROOT/instance[@" + attrName + "=" + quote + value + quote + "]";
                 node = xmlDoc.SelectSingleNode(xPath);                                     
             }
             if( node != null ) {
                 // This also writes attributes by position, so the existing element must have its
                 // attributes in field order.
-                node.Attributes[i].Value = fields[i].GetValue(data).ToString();
+                node.Attributes[i].Value = Convert.ToString(fields[i].GetValue(data), CultureInfo.InvariantCulture);
                 continue;
             } 
             //< 새로 만든 데이터 라면
@@ -185,9 +189,11 @@ public class XMLMultiTable<TKey,TValue> : XML_Hader  where TValue : new()
             object objValue=fields[i].GetValue(data);
             if(objValue==null){
                 Debug.LogError("Not Define Valeu: (ex) string id = ???["+fields[i]+"]");
+                // Written empty, so the attributes keep the fields' positions.
+                InstanceAttr.SetAttribute(attrName,string.Empty);
                 continue;
             }
-            InstanceAttr.SetAttribute(attrName,objValue.ToString());
+            InstanceAttr.SetAttribute(attrName,Convert.ToString(objValue, CultureInfo.InvariantCulture));
         }
         if( InstanceAttr != null ) {
             xmlDoc.DocumentElement.AppendChild(InstanceAttr);                   

@@ -7,6 +7,7 @@ using System.Xml;
 using System.Reflection;
 using UnityEngine;
 using System.IO;
+using System.Globalization;
 
 /// <summary>
 /// Generic table of records of type T keyed by TYPE, loaded from "instance" elements of an XML
@@ -125,8 +126,7 @@ public class XMLTable<TYPE, T> : XML_Hader where T : new()
 		return setting;
 	}
 	/// <summary>
-	/// Returns null when "GoFrameWork" is missing; the WWWPATH null check only logs, so the path
-	/// build below still dereferences it.
+	/// Returns null when "GoFrameWork" or its WWWPATH is missing.
 	/// </summary>
 	private string GetFileName()
 	{
@@ -140,6 +140,7 @@ public class XMLTable<TYPE, T> : XML_Hader where T : new()
 		if (WWWData == null)
 		{
 			Debug.LogError("Not Find Component:WWWPATH");
+			return null;
 		}
 		string		path		= "table/";
 		string		filename	= name.ToLower() + ".xml";
@@ -187,14 +188,13 @@ public class XMLTable<TYPE, T> : XML_Hader where T : new()
 		FieldInfo[]	info		= tType.GetFields();
 		T			newData		= new T();
 		object 		keyValue 	= null;
-		// A count mismatch only logs; fewer attributes than fields makes XmlAttr[i] return null
-		// and throw.
+		// A count mismatch only logs; fields past the last attribute keep their defaults.
 		if(info.Length != XmlAttr.Count)
 		{
 			Debug.LogError("[ERROR] Out of Bound LoadFieldInfo, Changed Class Field:"
 			               +info.Length+"!="+XmlAttr.Count+":"+GetFileName());
 		}
-		for (int i = 0; i < info.Length; ++i)
+		for (int i = 0; i < info.Length && i < XmlAttr.Count; ++i)
 		{
 			Type idType		= info[i].FieldType;
 			if (idType == typeof(string))
@@ -204,7 +204,7 @@ public class XMLTable<TYPE, T> : XML_Hader where T : new()
 			else if (idType == typeof(uint))
 				info[i].SetValue(newData, uint.Parse(XmlAttr[i].InnerText));
 			else if(idType == typeof(float))
-				info[i].SetValue(newData, float.Parse(XmlAttr[i].InnerText));
+				info[i].SetValue(newData, float.Parse(XmlAttr[i].InnerText, CultureInfo.InvariantCulture));
 			else if (idType == typeof(byte))
 				info[i].SetValue(newData, byte.Parse(XmlAttr[i].InnerText));
 			else if (idType == typeof(bool))
@@ -255,20 +255,23 @@ public class XMLTable<TYPE, T> : XML_Hader where T : new()
 			string	nodeName	= mFields[i].Name;
 			if (i == 0)
 			{
-				// A value holding a single quote breaks this XPath.
-				string xpath	= "_ROOT/instance[@" + nodeName + "='" +mFields[i].GetValue(data) +"']";
+				// A value holding a single quote goes in double quotes.
+				string value	= Convert.ToString(mFields[i].GetValue(data), CultureInfo.InvariantCulture);
+				string quote	= value.Contains("'") ? "\"" : "'";
+				string xpath	= "_ROOT/instance[@" + nodeName + "=" + quote + value + quote + "]";
 				node			= xmlDoc.SelectSingleNode(xpath);
 				if (RemoveData == true)
 				{
-					// Throws if no element matches, since RemoveChild gets null.
-					xmlDoc.DocumentElement.RemoveChild(node);
+					// A record that was never saved has no element to remove.
+					if (node != null)
+						xmlDoc.DocumentElement.RemoveChild(node);
 					return;
 				}
 			}
 
 			if (node != null)
 			{
-				node.Attributes[i].Value = mFields[i].GetValue(data).ToString();
+				node.Attributes[i].Value = Convert.ToString(mFields[i].GetValue(data), CultureInfo.InvariantCulture);
 			}
 			else
 			{
@@ -281,10 +284,12 @@ public class XMLTable<TYPE, T> : XML_Hader where T : new()
 				if(tmpVal == null)
 				{
 					Debug.LogError("Not Define Valeu: (ex) string id = ???[" + mFields[i] + "]");
+					// Written empty, so the attributes keep the fields' positions.
+					element.SetAttribute(nodeName, string.Empty);
 				}
 				else
 				{
-					element.SetAttribute(nodeName, tmpVal.ToString());
+					element.SetAttribute(nodeName, Convert.ToString(tmpVal, CultureInfo.InvariantCulture));
 				}
 			}
 		}
@@ -585,8 +590,8 @@ public class XMLTable<TYPE, T> : XML_Hader where T : new()
 	}
 
 	/// <summary>
-	/// Reads the file, applies the change for data, writes both copies, and returns the document
-	/// text, encrypted when security is on.
+	/// Reads the file, applies the change for data, writes the plain file (the encrypted copy when
+	/// security is on), and returns the document text, encrypted when security is on.
 	/// </summary>
 	private string	SaveXML(T data, bool bOverWritting, bool bRemoveData)
 	{
@@ -668,7 +673,8 @@ public class XMLTable<TYPE, T> : XML_Hader where T : new()
 		{
 			this._AutoSetAttribute(xmlDoc, data, bRemoveData);
 			
-			// The plain file is always rewritten, even when security is on.
+			// With security on, the plain file keeps only the empty root that FileOpen wrote.
+			if(this.UsingSecurity == false)
 			using(XmlWriter w = XmlWriter.Create(path, GetXMLSetting()))
 			{
 				if(xmlDoc != null) xmlDoc.Save(w);
@@ -722,14 +728,12 @@ public class XMLTable<TYPE, T> : XML_Hader where T : new()
 		}
 
         string path       = GetFileName();
-        // The suffix is added before the null check, so a null path becomes "_xxx" and reaches the
-        // empty check instead.
+        if (path == null) yield break;
+
         if(this.UsingSecurity == true)
         {
             path              += "_xxx";
         }
-
-        if (path == null) yield break;
 
 		if (string.IsNullOrEmpty(path))
 		{

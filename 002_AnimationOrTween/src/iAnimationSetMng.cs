@@ -125,7 +125,8 @@ public class iAnimationSetMng : MonoBehaviour {
         if (currentState == null) {
             return false;
         }
-        if (GetAniList(name).loop) {
+        AnimationSet ani = GetAniList(name);
+        if (ani == null || ani.loop) {
             return false;
         }
 

@@ -17,6 +17,7 @@ public class iAssetsBundleShader : MonoBehaviour {
         string sName = temp.shader.name;
         //쉐이더를 새로 로드시켜 연결
         temp.shader = Shader.Find(sName);
+        Destroy(temp);
         if (temp.shader == null)
         {
             Debug.LogError("Not Find Shader : " + sName);

@@ -140,7 +140,7 @@ public class iDownloadMaster : MonoBehaviour
 				Debug.LogError("Faild GetDownloadTable ():"+filename);
 				yield break;
 			}
-			while(iDownload_AssetBundle.STATE.DOWNLOAD_COMPLETE != iDownload.m_eStateDownload)
+			while(iDownload.IsDownloading())
 			{
 				yield return new WaitForSeconds(iUtil.yieldTime);
 			}
@@ -164,7 +164,7 @@ public class iDownloadMaster : MonoBehaviour
 				if(null!=iDown)
 				{
 					StartCoroutine(iDown.DestroyObject());
-					DownloadTable.Remove(iDown.GetFileName());
+					DownloadTable.Remove(iDown.GetFileName().ToLower());
 				}
 			}
 		}
@@ -283,7 +283,7 @@ public class iDownloadMaster : MonoBehaviour
 		iDown.OnCompleteDownload = OnCompleteDownload;
 		iDown.callback = callback;
 		
-		DownloadTable.Add (filename, iDown);
+		DownloadTable.Add (filename.ToLower(), iDown);
 		
 		while(false==IsDownloadComplete)
 		{
@@ -496,10 +496,12 @@ public class iDownloadMaster : MonoBehaviour
 					if(RetryCount>0)
 					{
 						Debug.LogWarning("[Retry BackgroundDownload]:"+ key+":"+path );
+						www.Dispose();
 					}
 					else
 					{
 						Debug.LogError("[Failed BackgroundDownload]:"+ www.error );
+						www.Dispose();
 						break;
 					}
 				}

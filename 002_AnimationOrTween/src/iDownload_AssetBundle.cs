@@ -91,7 +91,8 @@ public class iDownload_AssetBundle : MonoBehaviour
 		
 	public GameObject StreamInstantiate(string path)
 	{
-		return Instantiate( GetStreamData<GameObject>(path) ) as GameObject;
+		GameObject asset = GetStreamData<GameObject>(path);
+		return null==asset ? null : Instantiate( asset ) as GameObject;
 	}
 	
 
@@ -320,7 +321,7 @@ public class iDownload_AssetBundle : MonoBehaviour
 			
 			Debug.LogWarning("[Retry OnBeginStream]:"+FileName );
 			
-			StartCoroutine( OnBeginStream(Save_Path, Save_Cache) );
+			yield return StartCoroutine( OnBeginStream(Save_Path, Save_Cache) );
 			
 			yield return null;
 		}

@@ -53,13 +53,13 @@ public class iNetworkCommon : MonoBehaviour {
 	public void SaveAccountInfo()
 	{
 		PlayerPrefs.SetString ("accountID", accountInfo.accountID); 
-		PlayerPrefs.SetString ("accoutPassword", accountInfo.accoutPassword); 
+		PlayerPrefs.SetString ("accoutPassword", WWWPATH.Encrypt(accountInfo.accoutPassword, WWWPATH.Instance.XMLSecurityKey)); 
 	}
 	
 	public void LoadAccountInfo()
 	{	
 		accountInfo.accountID = PlayerPrefs.GetString ("accountID");
-		accountInfo.accoutPassword = PlayerPrefs.GetString ("accoutPassword");
+		accountInfo.accoutPassword = WWWPATH.Decrypt(PlayerPrefs.GetString ("accoutPassword"), WWWPATH.Instance.XMLSecurityKey);
 	}		
 	
 	public static SERVER_STATE GetServerState()

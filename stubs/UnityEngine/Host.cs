@@ -118,7 +118,7 @@ namespace UnityEngine
             // in the order they yielded
             foreach (Coroutine co in coroutines.OrderBy(c => c.seq).ToList())
             {
-                if (co.done || co.endOfFrame) continue;
+                if (co.done || co.endOfFrame || (co.wait != null && !co.wait.done)) continue;
                 if (!Alive(co.owner)) { co.done = true; continue; }
                 if (Time.frameCount >= co.frame && Time.timeD + 1e-6 >= co.time) Advance(co);
             }
@@ -283,6 +283,7 @@ namespace UnityEngine
             co.seq = ++yields;
             co.frame = Time.frameCount + 1;
             co.time = 0;
+            co.wait = y as Coroutine;
             if (y is WaitForSeconds) co.time = Time.timeD + ((WaitForSeconds)y).seconds;
             else if (y is WaitForEndOfFrame) co.endOfFrame = true;
         }

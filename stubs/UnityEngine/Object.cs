@@ -92,6 +92,7 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
+        internal Coroutine wait;
         internal int frame;
         internal long seq;
         internal double time;
