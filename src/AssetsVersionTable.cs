@@ -18,13 +18,13 @@ public class AssetsVersionTable : XMLTable<string, AssetBundleVersionData>
 	/// </summary>
 	public void FindAllKey(ref ArrayList keys, bool bIsFtp)
 	{
-		if (XMLTable<string, AssetBundleVersionData>.Instance.GetTable == null)
+		if (Instance.GetTable == null)
 		{
 			return;
 		}
-		foreach(string key in XMLTable<string, AssetBundleVersionData>.Instance.GetTable.Keys)
+		foreach(string key in Instance.GetTable.Keys)
 		{
-			AssetBundleVersionData data	= XMLTable<string, AssetBundleVersionData>.Instance.FindData(key);
+			AssetBundleVersionData data	= Instance.FindData(key);
 			if (data.ftp == bIsFtp)
 			{
 				keys.Add(key);			
@@ -34,7 +34,7 @@ public class AssetsVersionTable : XMLTable<string, AssetBundleVersionData>
 
 	public void FindAllData(ref List<AssetBundleVersionData> list, bool bIsFtp)
 	{
-		if (XMLTable<string, AssetBundleVersionData>.Instance.GetTable == null)
+		if (Instance.GetTable == null)
 		{
 			return ;
 		}

@@ -63,7 +63,7 @@ public class GUIEventHUD : GUIEventManagerSingleTone<GUIEventHUD> {
 	/// </summary>
 	public override void OnPress(GameObject gui){
 		if(gui.name.Equals("Image Button(Dash)")){
-			iGoSingleTone<MainCharCtrl>.Instance.StartCoroutine(iGoSingleTone<MainCharCtrl>.Instance.DoDashMode());
+			MainCharCtrl.Instance.StartCoroutine(MainCharCtrl.Instance.DoDashMode());
 			StartCoroutine(OffDash(gui));
 		}
 	}
@@ -83,10 +83,10 @@ public class GUIEventHUD : GUIEventManagerSingleTone<GUIEventHUD> {
 		Debug.LogError(gui.name);
 		// Revival resets with true and Win resets with false, and any other button is ignored.
 		if(gui.name.Equals("Image Button(Revival)")){
-			iGoSingleTone<MainCharCtrl>.Instance.Reset(true);
+			MainCharCtrl.Instance.Reset(true);
 		}
 		if( gui.name.Equals("Image Button(Win)")){
-			iGoSingleTone<MainCharCtrl>.Instance.Reset(false);
+			MainCharCtrl.Instance.Reset(false);
 		}
 	}
 }

@@ -56,13 +56,13 @@ public class MainCharCtrl : iGoSingleTone<MainCharCtrl>
 		old_actionstate = ACT_STATE.None;
 		cur_actionstate = ACT_STATE.run01;
 		CurHP = 0;
-		if(iGoSingleTone<AudioToolkitEx>.Instance != null)
+		if(AudioToolkitEx.Instance != null)
 		{
-			iGoSingleTone<AudioToolkitEx>.Instance.StopAll();
-			iGoSingleTone<AudioToolkitEx>.Instance.Play("BGM001");
+			AudioToolkitEx.Instance.StopAll();
+			AudioToolkitEx.Instance.Play("BGM001");
 		}
 		fGameTimer = 150f; // 2분30초
-		iGoSingleTone<GUIEventHUD>.Instance.SetGameTimer(fGameTimer);
+		GUIEventHUD.Instance.SetGameTimer(fGameTimer);
 		SetFXSmoke(-1);
 		SetFXWater(-1);
 		
@@ -70,21 +70,21 @@ public class MainCharCtrl : iGoSingleTone<MainCharCtrl>
 		{
 			user = SaveUserTable.GetUser();
 			user.ToCurDistance = 0;
-			iGoSingleTone<SpwanCtrl>.Instance.Reset();
+			SpwanCtrl.Instance.Reset();
 			// A fresh start adds 30 rivals to the previous total, while a resume sets the total
 			// back to 30.
 			SpwanCtrl.MaxSpwanCount += 30;
-			iGoSingleTone<GUIEventHUD>.Instance.SetRank(curRnak);
+			GUIEventHUD.Instance.SetRank(curRnak);
 		}
 		else
 		{
-			iGoSingleTone<SpwanCtrl>.Instance.Reset();
+			SpwanCtrl.Instance.Reset();
 			SpwanCtrl.MaxSpwanCount = 30;
 		}
 		// Rank starts at the rival count, and the win prompt opens when it reaches 1.
 		curRnak = SpwanCtrl.MaxSpwanCount;
-		iGoSingleTone<GUIEventHUD>.Instance.SetDistance((int)user.ToCurDistance);
-		iGoSingleTone<GUIEventHUD>.Instance.SetProgress(CurHP);
+		GUIEventHUD.Instance.SetDistance((int)user.ToCurDistance);
+		GUIEventHUD.Instance.SetProgress(CurHP);
 	}
 	public GameObject[] fxSmokes;
 	/// <summary>
@@ -181,7 +181,7 @@ public class MainCharCtrl : iGoSingleTone<MainCharCtrl>
 			if(cur_actionstate == ACT_STATE.dash)
 				speed *= 2;
 
-			iGoSingleTone<StageCtrl>.Instance.SetScrollSpeed(speed);
+			StageCtrl.Instance.SetScrollSpeed(speed);
 		}
 	}
 
@@ -191,7 +191,7 @@ public class MainCharCtrl : iGoSingleTone<MainCharCtrl>
 		{
 			Application.Quit();
 		}
-		iGoSingleTone<GUIEventHUD>.Instance.SetProgress(CurHP);
+		GUIEventHUD.Instance.SetProgress(CurHP);
 
 		DebugInput();
 		if( Input.GetKeyDown(KeyCode.Escape) == true )
@@ -230,7 +230,7 @@ public class MainCharCtrl : iGoSingleTone<MainCharCtrl>
 			StartCoroutine(Winner());
 		}
 		// 게임 시간 표시
-		iGoSingleTone<GUIEventHUD>.Instance.SetGameTimer(fGameTimer);
+		GUIEventHUD.Instance.SetGameTimer(fGameTimer);
 	}
 
 	private void EventEndGame()
@@ -239,8 +239,8 @@ public class MainCharCtrl : iGoSingleTone<MainCharCtrl>
 		if(IsEndGame == true)
 			return;
 
-		if(XMLTable<string, SaveUserData>.Instance)
-			XMLTable<string, SaveUserData>.Instance.SaveData(user);
+		if(SaveUserTable.Instance)
+			SaveUserTable.Instance.SaveData(user);
 
 		cur_actionstate = ACT_STATE.end;
 
@@ -266,14 +266,14 @@ public class MainCharCtrl : iGoSingleTone<MainCharCtrl>
 
 	private void DoDistance()
 	{
-		iGoSingleTone<GUIEventHUD>.Instance.SetRank(curRnak);
+		GUIEventHUD.Instance.SetRank(curRnak);
 		float ToScrollSpeed = 0;
 		if(cur_actionstate == ACT_STATE.None)
 			return;
 		// Scroll speed times 10 gives distance per second; speed 1.4 adds 14 per second.
-		ToScrollSpeed = iGoSingleTone<StageCtrl>.Instance.GetScrollSpeed() * 10;
+		ToScrollSpeed = StageCtrl.Instance.GetScrollSpeed() * 10;
 		user.ToCurDistance += ToScrollSpeed * Time.deltaTime;
-		iGoSingleTone<GUIEventHUD>.Instance.SetDistance((int)user.ToCurDistance);
+		GUIEventHUD.Instance.SetDistance((int)user.ToCurDistance);
 	}
 
 	public IEnumerator DoDashMode()
@@ -297,8 +297,8 @@ public class MainCharCtrl : iGoSingleTone<MainCharCtrl>
 
 		if( Input.GetMouseButtonDown(0) )
 		{
-			if(iGoSingleTone<AudioToolkitEx>.Instance != null)
-				iGoSingleTone<AudioToolkitEx>.Instance.Play("click");
+			if(AudioToolkitEx.Instance != null)
+				AudioToolkitEx.Instance.Play("click");
 			// Each tap adds 3. Without taps, energy drains at CharacterAirFriction per second, so
 			// at 14 it falls from full to empty in about 7 s.
 			CurHP += 3;

@@ -31,11 +31,11 @@ public class NpcCtrl : MonoBehaviour
 
 	void Update () 
 	{
-		if(iGoSingleTone<StageCtrl>.Instance == null)
+		if(StageCtrl.Instance == null)
 			return;
 		
 
-		if(iGoSingleTone<MainCharCtrl>.Instance.IsEndGame)
+		if(MainCharCtrl.Instance.IsEndGame)
 		{
 			Destroy(gameObject);
 			return;
@@ -47,16 +47,16 @@ public class NpcCtrl : MonoBehaviour
 			// Negative speed pushes StartEvent characters right at 40 times the normal rate; they
 			// skip the off-screen check, so only the 10-second timer from Start or game end
 			// removes them.
-			speed = -(iGoSingleTone<StageCtrl>.Instance.GetScrollSpeed() * Time.deltaTime * 80);
+			speed = -(StageCtrl.Instance.GetScrollSpeed() * Time.deltaTime * 80);
 		}
 		else if(IsDie)
 		{
 			 // A hit character slides left at 20 times the normal rate.
-			 speed = iGoSingleTone<StageCtrl>.Instance.GetScrollSpeed() * Time.deltaTime * 40;
+			 speed = StageCtrl.Instance.GetScrollSpeed() * Time.deltaTime * 40;
 		}
 		else
 		{
-			speed = iGoSingleTone<StageCtrl>.Instance.GetScrollSpeed() * Time.deltaTime * 2;
+			speed = StageCtrl.Instance.GetScrollSpeed() * Time.deltaTime * 2;
 		}
 		
 		// Positive speed moves left; scroll speed 1 at 60 fps gives 1 × 1/60 × 2 ≈ 0.033 units per
@@ -82,13 +82,13 @@ public class NpcCtrl : MonoBehaviour
 		
 		if(collision.collider.name.Contains("MainCharCtrl"))
 		{
-			if( iGoSingleTone<MainCharCtrl>.Instance.IsEndGame)
+			if( MainCharCtrl.Instance.IsEndGame)
 				return;
 
 			// Rank never drops below zero, but a hit at zero still plays the defeat.
-			if(iGoSingleTone<MainCharCtrl>.Instance.curRnak > 0)
+			if(MainCharCtrl.Instance.curRnak > 0)
 			{
-				iGoSingleTone<MainCharCtrl>.Instance.curRnak--;
+				MainCharCtrl.Instance.curRnak--;
 			}
 			
 			IsDie = true;
@@ -105,9 +105,9 @@ public class NpcCtrl : MonoBehaviour
 			}
 			
 			
-			if(iGoSingleTone<AudioToolkitEx>.Instance !=null)
+			if(AudioToolkitEx.Instance !=null)
 			{
-				iGoSingleTone<AudioToolkitEx>.Instance.Play("hit");
+				AudioToolkitEx.Instance.Play("hit");
 			}
 			
 		}

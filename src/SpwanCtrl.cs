@@ -36,9 +36,9 @@ public class SpwanCtrl : iGoSingleTone<SpwanCtrl>
 			othObject.transform.parent = transform;
 		}
 
-		if(old_actionstate != iGoSingleTone<MainCharCtrl>.Instance.cur_actionstate)
+		if(old_actionstate != MainCharCtrl.Instance.cur_actionstate)
 		{
-			old_actionstate = iGoSingleTone<MainCharCtrl>.Instance.cur_actionstate;
+			old_actionstate = MainCharCtrl.Instance.cur_actionstate;
 			// A state change restarts the timer: 30, 20, 10 and 5 seconds for run01 to run04, and
 			// 0.2 s while dashing.
 			if(old_actionstate == MainCharCtrl.ACT_STATE.run01)
