@@ -32,7 +32,7 @@ public class SpwanCtrl : iGoSingleTone<SpwanCtrl>
 				return;
 			CurSpwanTimer = StartSpwanTimer;
 			// 게임 오브젝트를 만드는 코드
-			GameObject othObject = (GameObject)Instantiate(npc) as GameObject;
+			GameObject othObject = Instantiate(npc) as GameObject;
 			othObject.transform.parent = transform;
 		}
 

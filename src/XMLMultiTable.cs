@@ -336,7 +336,7 @@ public class XMLMultiTable<TKey,TValue> : XML_Hader  where TValue : new()
             //< 버전 읽어옴.
             XmlNode xmlNode_version =xmlDoc.SelectSingleNode(xpathVersion);
             if( xmlNode_version != null ) {
-                string curverion = xmlNode_version.Attributes[0].Value.ToString();
+                string curverion = xmlNode_version.Attributes[0].Value;
                 if(curverion != PlayVersion){
                     return true;
                 }

@@ -499,7 +499,7 @@ public class XMLTable<TYPE, T> : XML_Hader where T : new()
 			XmlNode			node				= xmlDoc.SelectSingleNode(xpathVersion);
 			if (node != null)
 			{
-				string version 					= node.Attributes[0].Value.ToString();
+				string version 					= node.Attributes[0].Value;
 				if (version != PlayVersion)
 				{
 					return true;

@@ -14,7 +14,7 @@ public class AnimationSet {
 
     public void SetData(Animation ani) {
         AnimationState _state = ani[name];
-        if ((_state = ani[name]) == false) {
+        if (_state == false) {
             Debug.LogError("Not Find Animation Clip:" + name);
             return;
         }

@@ -26,7 +26,7 @@ public class iAssetsLink : MonoBehaviour {
             if (CloneObjectLink != null) {
                 Destroy(CloneObjectLink);
             }
-            CloneObjectLink = Instantiate((GameObject)obj, tfBody.position, tfBody.rotation) as GameObject;
+            CloneObjectLink = Instantiate(obj, tfBody.position, tfBody.rotation) as GameObject;
             CloneObjectLink.transform.parent = tfBody;
             return true;
         }

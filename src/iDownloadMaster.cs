@@ -242,8 +242,7 @@ public class iDownloadMaster : MonoBehaviour
 	
 		// Packing Bundles 체크-
 		string pathPacking = ConverPackingPath(filename);
-		AssetBundleVersionData BundleData = null;
-		BundleData = assetsVersionTable.FindData(pathPacking);
+		AssetBundleVersionData BundleData = assetsVersionTable.FindData(pathPacking);
 		if(null!=BundleData)
 		{
 			filename = pathPacking;

@@ -101,23 +101,23 @@ public class iDownload_AssetBundle : MonoBehaviour
 		if(null==m_AssetBundle)
 		{
 			Debug.LogError("Failed GetStreamDataLoad:"+GetFileName());
-			return (T)null;
+			return null;
 		}
 
-		T value = (T)null;
+		T value = null;
 		if(UsingPacking)
 		{
 			if(path==null || path==string.Empty)
 			{
 				Debug.LogError("Failed GetStreamData() path is null:"+GetFileName());
-				return (T)null;
+				return null;
 			}
 
 			string[] arrName = path.Split(new char[]{'/'});
 			if( arrName.Length==0 )
 			{
 				Debug.LogError("Faild String Format:"+ arrName.Length);
-				return (T)null;
+				return null;
 			}
 			string assetName = arrName[arrName.Length-1];
 			
@@ -278,13 +278,7 @@ public class iDownload_AssetBundle : MonoBehaviour
 	//-----------------------------------------------------------------------------------
 	public static string EscapePath(string path, string filename)
 	{
-		string strTypeExt = string.Empty;
-		string strFileName = string.Empty;
-		
-		strTypeExt = path;
-		strFileName = filename;
-		
-		return strTypeExt + strFileName + ".unity3d";
+		return path + filename + ".unity3d";
 	}
 	
 	public iDownload_AssetBundle download(string strURL, string strFile, bool bCache)
