@@ -268,18 +268,18 @@ public class CustomCharacterRoot : MonoBehaviour
             string modelName = split[0];
             
             // ダウンロード開始
-            IEnumerator vi = iDownloadMaster.Instance.Load(gameObject, 
+            IEnumerator load = iDownloadMaster.Instance.Load(gameObject, 
                 ModelsRootPath + "/" + modelName, null);
 
             // Passes every yield of the download on to Unity; the last Current is taken as the
             // loaded asset.
-            while(vi.MoveNext())
+            while(load.MoveNext())
             {
-                yield return vi.Current;
+                yield return load.Current;
             }
  
             // ダウンロード終了
-            GameObject child = vi.Current as GameObject;
+            GameObject child = load.Current as GameObject;
 
             // マテリアルの読み込み
             Material mat = null;
@@ -294,15 +294,15 @@ public class CustomCharacterRoot : MonoBehaviour
             if (idown == null)
             {
                 // DL開始
-                vi = iDownloadMaster.Instance.Load(gameObject, 
+                load = iDownloadMaster.Instance.Load(gameObject, 
                     materialName, null);
                     
-                while(vi.MoveNext())
+                while(load.MoveNext())
                 {
-                    yield return vi.Current;
+                    yield return load.Current;
                 }
                
-                mat = vi.Current as Material;                        
+                mat = load.Current as Material;                        
             }
             else
             {
@@ -472,15 +472,15 @@ public class CustomCharacterRoot : MonoBehaviour
     
             // ファイル探し
             {
-                foreach (string directory in System.IO.Directory.GetFiles(realPath, @"*.mat"))
+                foreach (string filePath in System.IO.Directory.GetFiles(realPath, @"*.mat"))
                 {                                 
                     // A substring match on the full path, so every .mat whose path contains the
                     // model name is added, duplicates included.
-                    if (directory.Contains(modelName))
+                    if (filePath.Contains(modelName))
                     {                        
                         // ファイル名を保存する
 
-                        string fileName = System.IO.Path.GetFileNameWithoutExtension(directory);
+                        string fileName = System.IO.Path.GetFileNameWithoutExtension(filePath);
                         ModelsRootPath = out_path;
                         MaterialsRootPath = ModelsRootPath + littlePath;
                         importMaterialsPath.Add(fileName);
